@@ -1,0 +1,146 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Text;
+using torvolin.common.toolkit;
+using Newtonsoft.Json;
+
+namespace torvolin.common.api
+{
+    public static class BaseApi
+    {
+        public class ErrorCode
+        {
+            [Newtonsoft.Json.JsonProperty("code")]
+            public int Code { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("desc")]
+            public string Desc { get; set; }
+        }
+
+        public class ApiException : Exception
+        {
+            public ApiException(string desc)
+            {
+                ErrorCode = new ErrorCode();
+                ErrorCode.Desc = desc;
+            }
+
+            public ApiException(ErrorCode error)
+            {
+                ErrorCode = error;
+            }
+
+            public ErrorCode ErrorCode { get; set; }
+        }
+
+        public class MachineInfo
+        {
+            [Newtonsoft.Json.JsonProperty("Uuid")]
+            public string Uuid { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Timestamp")]
+            public string Timestamp { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Machine-Id")]
+            public string MachineId { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Version")]
+            public string Version { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Device-Type")]
+            public string DeviceType { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Os-Version")]
+            public string OsVersion { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Device-Model")]
+            public string DeviceModel { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Region")]
+            public string Region { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Language")]
+            public string Language { get; set; }
+
+            [Newtonsoft.Json.JsonProperty("Package")]
+            public string Package { get; set; }
+        }
+
+        public static string Request(string method, string uri, string body)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(LocalKV.Current.ApiServer.Value + uri);
+            request.Method = method;
+            request.ContentType = "application/json";
+
+            var headersString = JsonConvert.SerializeObject(new MachineInfo
+            {
+                Uuid = Guid.NewGuid().ToString(),
+                Timestamp = TimeX.Unix(DateTime.Now).ToString(),
+                MachineId = LocalKV.Current.MachineID.Value,
+                Version = System.Windows.Forms.Application.ProductVersion,
+                DeviceType = "windows",
+                OsVersion = Environment.OSVersion.ToString(),
+                DeviceModel = Uri.EscapeUriString(Environment.MachineName),
+                Region = Uri.EscapeUriString(TimeZone.CurrentTimeZone.StandardName),
+                Language = CultureInfo.InstalledUICulture.Name,
+                Package = "com.elnoro.lannemex.torvolin"
+            });
+            var plain = headersString + "SIGNING_KEY_PLACEHOLDER" + body;
+            request.Headers["Signature"] = CryptoX.GetMD5Hash(plain);
+            var headerDict = JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(headersString);
+            foreach (var pair in headerDict)
+            {
+                request.Headers[pair.Key] = pair.Value;
+            }
+            var token = LocalKV.Current.Token.Value;
+            if (!string.IsNullOrEmpty(token))
+            {
+                request.Headers["Authorization"] = token;
+            }
+
+            if (!string.IsNullOrEmpty(body))
+            {
+                byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(body);
+                request.ContentLength = bodyBytes.Length;
+                using (var requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(bodyBytes, 0, bodyBytes.Length);
+                }
+            }
+
+            try
+            {
+                var response = (HttpWebResponse)request.GetResponse();
+                if (response == null)
+                {
+                    throw new ApiException("Empty Response");
+                }
+
+                var responseString = "";
+                using (var responseReader = new StreamReader(response.GetResponseStream()))
+                {
+                    responseString = responseReader.ReadToEnd();
+                }
+
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    return responseString;
+                }
+
+                if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    throw new ApiException(JsonConvert.DeserializeObject<ErrorCode>(responseString));
+                }
+
+                throw new ApiException(responseString);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+                throw new ApiException(e.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Reflection;
+
+namespace torvolin.common.toolkit
+{
+class TextTemplate
+{
+    /// <summary>
+    /// Returns the public property names of data's runtime type, joined without separators.
+    /// </summary>
+    public static string Execute(string text, object data)
+    {
+        var t = data.GetType();
+        string result = "";
+        foreach (var property in t.GetProperties())
+        {
+            result += property.Name;
+        }
+        return result;
+    }
+}
+}
