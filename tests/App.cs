@@ -16,13 +16,19 @@ namespace torvolin.Tests
 {
     /// <summary>
     /// The program as Program.Main runs it: one window on its own STA thread, serving on a free
-    /// loopback port, with settings and storage in a new temp folder.
+    /// loopback port, with settings and storage in a new temp folder (set before LocalKV is read).
     /// </summary>
     static class App
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "torvolin-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly HttpClient Client = new HttpClient();
         static MainPage page;
+
+        static App()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("TORVOLIN_HOST", "127.0.0.1");
+        }
 
         public static MainPage Page
         {
@@ -38,8 +44,6 @@ namespace torvolin.Tests
 
         static void Start()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
-            Environment.SetEnvironmentVariable("TORVOLIN_HOST", "127.0.0.1");
             LocalKV.Current.Port.PostValue(FreePort());
             LocalKV.Current.LocalStorageDirectory.PostValue(Folder("storage"));
             var shown = new ManualResetEventSlim();
