@@ -78,6 +78,11 @@ namespace torvolin.Tests
             return (T)Page.Invoke(fn);
         }
 
+        public static string[] ListedNames()
+        {
+            return OnUi(() => Page.list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+        }
+
         /// <summary>
         /// Shares path as the window's buttons do, and returns the new item.
         /// </summary>

@@ -54,7 +54,7 @@ namespace torvolin.Tests
         [Fact]
         public void SharedListIsInTheWindowAndRestoredOnTheNextStart()
         {
-            Assert.Contains("note.txt", App.OnUi(() => App.Page.list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+            Assert.Contains("note.txt", App.ListedNames());
             App.OnUi(() =>
             {
                 CoreServer.Current.Stop();
@@ -116,7 +116,7 @@ namespace torvolin.Tests
             var stored = Path.Combine(LocalKV.Current.LocalStorageDirectory.Value, "up load.txt");
             Assert.Equal("uploaded", File.ReadAllText(stored));
             Assert.Equal(stored, CoreServer.Current.SharingFiles.Last().Path);
-            Assert.Contains("up load.txt", App.OnUi(() => App.Page.list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+            Assert.Contains("up load.txt", App.ListedNames());
             Assert.Contains("up load.txt", LocalKV.Current.SharingFilesCache.Value);
 
             var count = CoreServer.Current.SharingFiles.Count;
