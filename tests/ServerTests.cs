@@ -40,7 +40,7 @@ namespace torvolin.Tests
             this.shared = shared;
         }
 
-        static HttpResponseMessage Upload(string name, string targetDir, string body)
+        internal static HttpResponseMessage Upload(string name, string targetDir, string body)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + LocalKV.Current.Port.Value + "/api/upload")
             {
@@ -140,6 +140,8 @@ namespace torvolin.Tests
             Assert.Equal(HttpStatusCode.OK, App.Send(HttpMethod.Post, "/api/send-clipboard", "from phone").StatusCode);
             Assert.Equal("from phone", App.OnUi(() => Clipboard.GetText()));
             Assert.Equal("from phone", App.Get("/api/get-clipboard-data"));
+            App.Send(HttpMethod.Post, "/api/send-clipboard", "1 < 2 & 3");
+            Assert.Contains(">1 &lt; 2 &amp; 3</textarea>", App.Get("/"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using torvolin.common.toolkit;
@@ -11,6 +12,8 @@ namespace torvolin.Tests
         [Fact]
         public void SwitchesInTheWindowReachTheServer()
         {
+            // A closed window's controls are still observers until the next post.
+            App.OnUi(() => { new MainPage().Dispose(); return 0; });
             App.OnUi(() => App.Page.upload.Checked = App.Page.clipboard.Checked = false);
             try
             {
@@ -19,6 +22,10 @@ namespace torvolin.Tests
                 var html = App.Get("/");
                 Assert.DoesNotContain("type=\"file\"", html);
                 Assert.DoesNotContain("id=\"clipboard\"", html);
+                Assert.Equal(HttpStatusCode.Forbidden, ServerTests.Upload("off.txt", "/", "x").StatusCode);
+                Assert.False(File.Exists(Path.Combine(LocalKV.Current.LocalStorageDirectory.Value, "off.txt")));
+                App.Get("/api/get-clipboard-data", HttpStatusCode.Forbidden);
+                Assert.Equal(HttpStatusCode.Forbidden, App.Send(HttpMethod.Post, "/api/send-clipboard", "x").StatusCode);
             }
             finally
             {

@@ -24,7 +24,9 @@ namespace torvolin.Tests
 
             var body = FunctionApi.PostUserSignIn(new FunctionApi.UserSignInRequest { Account = "ann", Password = "secret" });
             Assert.Matches("^[0-9a-f]{32}$", (string)JObject.Parse(body)["token"]);
-            Assert.Throws<BaseApi.ApiException>(() => FunctionApi.PostUserSignIn(new FunctionApi.UserSignInRequest { Account = "ann", Password = "" }));
+            var error = Assert.Throws<BaseApi.ApiException>(() => FunctionApi.PostUserSignIn(new FunctionApi.UserSignInRequest { Account = "ann", Password = "" })).ErrorCode;
+            Assert.Equal(400, error.Code);
+            Assert.Equal("account and password are required", error.Desc);
         }
 
         static bool Listening(int port)

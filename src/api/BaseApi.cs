@@ -112,7 +112,15 @@ namespace torvolin.common.api
 
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    response = (HttpWebResponse)e.Response;
+                }
                 if (response == null)
                 {
                     throw new ApiException("Empty Response");
@@ -136,7 +144,7 @@ namespace torvolin.common.api
 
                 throw new ApiException(responseString);
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ApiException))
             {
                 Console.WriteLine(e.ToString());
                 throw new ApiException(e.ToString());

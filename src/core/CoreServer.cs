@@ -119,7 +119,7 @@ namespace torvolin.common.core
             var y = StringX.SplitOnce(x[1], "{{end}}");//Clipboard / Move On to Upload
             if (LocalKV.Current.ClipboardEnabled.Value)
             {
-                html += y[0].Replace("{{.ClipboardData}}", LocalKV.Current.ClipboardData.Value);
+                html += y[0].Replace("{{.ClipboardData}}", WebUtility.HtmlEncode(LocalKV.Current.ClipboardData.Value));
             }
 
             //Upload
@@ -172,11 +172,21 @@ namespace torvolin.common.core
 
         private void ApiGetClipboardData(HttpListenerResponse res, HttpListenerRequest r)
         {
+            if (!LocalKV.Current.ClipboardEnabled.Value)
+            {
+                res.ErrorHtml("clipboard is disabled", 403);
+                return;
+            }
             res.WritePlainText(LocalKV.Current.ClipboardData.Value);
         }
 
         private void ApiSendClipboard(HttpListenerResponse res, HttpListenerRequest r)
         {
+            if (!LocalKV.Current.ClipboardEnabled.Value)
+            {
+                res.ErrorHtml("clipboard is disabled", 403);
+                return;
+            }
             var data = r.ReadBodyString();
             if (MainPage.IsHandleCreated && !MainPage.IsDisposed)
             {
@@ -197,10 +207,15 @@ namespace torvolin.common.core
 
         private void ApiUpload(HttpListenerResponse res, HttpListenerRequest r)
         {
+            if (!LocalKV.Current.UploadEnabled.Value)
+            {
+                res.ErrorHtml("upload is disabled", 403);
+                return;
+            }
             var storageDir = LocalKV.Current.LocalStorageDirectory.Value;
             var alreadyExists = false;
 
-            var XTargetDir = Uri.UnescapeDataString(r.Headers.Get("X-Target-Dir"));
+            var XTargetDir = Uri.UnescapeDataString(r.Headers.Get("X-Target-Dir") ?? "");
             if (!string.IsNullOrEmpty(XTargetDir) && XTargetDir != "/")//trying to upload to a directory
             {
                 var components = XTargetDir.TrimStartString("/view/");
@@ -236,7 +251,7 @@ namespace torvolin.common.core
                 }
             }
 
-            var filename = Uri.UnescapeDataString(r.Headers.Get("X-File-Name"));
+            var filename = Uri.UnescapeDataString(r.Headers.Get("X-File-Name") ?? "");
             if (string.IsNullOrEmpty(filename))
             {
                 return;
@@ -365,6 +380,7 @@ namespace torvolin.common.core
                     //download file
                     if (File.Exists(target))
                     {
+                        res.AddHeader("Content-Disposition", "attachment; filename=" + Uri.EscapeDataString(Path.GetFileName(target)));
                         res.ServeFile(r, target);
                         return;
                     }

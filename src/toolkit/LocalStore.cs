@@ -194,7 +194,7 @@ public class LocalStore
         catch (Exception e)
         {
             Console.WriteLine(e.Message);
-            return 0;
+            return defaultValue;
         }
     }
 
@@ -212,7 +212,7 @@ public class LocalStore
         catch (Exception e)
         {
             Console.WriteLine(e.Message);
-            return 0L;
+            return defaultValue;
         }
     }
 

@@ -43,7 +43,6 @@ class NetX
         var ab = b.Split('.');
         for (var i = 0; i < aa.Length && i < ab.Length; i++)
         {
-            if(i == 2) continue;
             var ia = int.Parse(aa[i]);
             var ib = int.Parse(ab[i]);
             if(ia == ib) continue;
@@ -101,7 +100,7 @@ class NetX
             addresses.Add("localhost");
             return addresses;
         }
-        addresses.Sort();
+        addresses.Sort((a, b) => IPBiggerThan(a, b) ? 1 : IPBiggerThan(b, a) ? -1 : 0);
         addresses.Reverse();
         addresses.AddRange(addressesV6);
         return addresses;

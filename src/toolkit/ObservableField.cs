@@ -24,7 +24,7 @@ public class ObservableField<T>
     public void PostValue(T value)
     {
         Value = value;
-        _observers.ForEach((v) => { v(value); });
+        new List<Observer<T>>(_observers).ForEach((v) => { v(value); });
     }
 
     /// <summary>
