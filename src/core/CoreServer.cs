@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 namespace torvolin.common.core
 {
-    public class CoreServer : Object
+    public class CoreServer
     {
         private readonly HttpServer server;
         public readonly int Port;
@@ -94,9 +94,7 @@ namespace torvolin.common.core
 
         private void HomePage(HttpListenerResponse res,HttpListenerRequest r)
         {
-            var location = "";
-            var items = SharingFiles;
-            RespondTemplate(res, location, items);
+            RespondTemplate(res, "", SharingFiles);
         }
 
         private void RespondTemplate(HttpListenerResponse res,string location,List<SharingFile> items)
@@ -106,47 +104,45 @@ namespace torvolin.common.core
             res.ContentType = "text/html";
 
             var ms = new MemoryStream();
-            using (var rr = index.OpenReader())
+            using (var reader = index.OpenReader())
             {
-                FileX.CopyStreamTo(ms, rr);
+                FileX.CopyStreamTo(ms, reader);
             }
 
-            string html;
-
             //Clipboard
-            var x = StringX.SplitOnce(Encoding.UTF8.GetString(ms.ToArray()), "{{if .ClipboardEnabled}}");
-            html = x[0];//head
-            var y = StringX.SplitOnce(x[1], "{{end}}");//Clipboard / Move On to Upload
+            var clipboardStart = StringX.SplitOnce(Encoding.UTF8.GetString(ms.ToArray()), "{{if .ClipboardEnabled}}");
+            var html = clipboardStart[0];//head
+            var clipboardEnd = StringX.SplitOnce(clipboardStart[1], "{{end}}");//Clipboard / Move On to Upload
             if (LocalKV.Current.ClipboardEnabled.Value)
             {
-                html += y[0].Replace("{{.ClipboardData}}", WebUtility.HtmlEncode(LocalKV.Current.ClipboardData.Value));
+                html += clipboardEnd[0].Replace("{{.ClipboardData}}", WebUtility.HtmlEncode(LocalKV.Current.ClipboardData.Value));
             }
 
             //Upload
-            var z1 = StringX.SplitOnce(y[1], "{{if .UploadEnabled}}");
-            html += z1[0];
-            var z2 = StringX.SplitOnce(z1[1], "{{end}}");
+            var uploadStart = StringX.SplitOnce(clipboardEnd[1], "{{if .UploadEnabled}}");
+            html += uploadStart[0];
+            var uploadEnd = StringX.SplitOnce(uploadStart[1], "{{end}}");
             if (LocalKV.Current.UploadEnabled.Value)
             {
-                html += z2[0];
+                html += uploadEnd[0];
             }
 
             //Location
-            var z = StringX.SplitOnce(z2[1], "{{if ne .Location \"\"}}");
-            html += z[0];
-            var t = StringX.SplitOnce(z[1], "{{end}}");
+            var locationStart = StringX.SplitOnce(uploadEnd[1], "{{if ne .Location \"\"}}");
+            html += locationStart[0];
+            var locationEnd = StringX.SplitOnce(locationStart[1], "{{end}}");
             if (!string.IsNullOrEmpty(location))
             {
-                html += t[0].Replace("{{.Location}}", location);
+                html += locationEnd[0].Replace("{{.Location}}", location);
             }
 
             //Items
-            var n = StringX.SplitOnce(t[1], "{{range .SharedItems}}");
-            html += n[0];
-            var m = StringX.SplitOnce(n[1], "{{end}}");
+            var itemsStart = StringX.SplitOnce(locationEnd[1], "{{range .SharedItems}}");
+            html += itemsStart[0];
+            var itemsEnd = StringX.SplitOnce(itemsStart[1], "{{end}}");
             foreach (var item in items)
             {
-                var form = m[0];
+                var form = itemsEnd[0];
                 var image = "/res/img/" + item.Thumbnail.Replace(".png", ".svg");
                 if (item.Thumbnail == "image.png")
                 {
@@ -158,7 +154,7 @@ namespace torvolin.common.core
                 form = form.Replace("{{.Size}}", item.Size);
                 html += form;
             }
-            html += m[1];
+            html += itemsEnd[1];
 
             //replace lang strs
             html = html.Replace("{{str \"app_name\"}}", MyStrings.AppName);
@@ -215,10 +211,10 @@ namespace torvolin.common.core
             var storageDir = LocalKV.Current.LocalStorageDirectory.Value;
             var alreadyExists = false;
 
-            var XTargetDir = Uri.UnescapeDataString(r.Headers.Get("X-Target-Dir") ?? "");
-            if (!string.IsNullOrEmpty(XTargetDir) && XTargetDir != "/")//trying to upload to a directory
+            var targetDir = Uri.UnescapeDataString(r.Headers.Get("X-Target-Dir") ?? "");
+            if (!string.IsNullOrEmpty(targetDir) && targetDir != "/")//trying to upload to a directory
             {
-                var components = XTargetDir.TrimStartString("/view/");
+                var components = targetDir.TrimStartString("/view/");
                 var id = int.Parse(components.SubBefore("/", components));
                 foreach (var item in SharingFiles)
                 {
@@ -570,7 +566,7 @@ namespace torvolin.common.core
                     throw new FileNotFoundException();
                 }
 
-                var dirx= new SharingFile
+                var dir= new SharingFile
                 {
                     ID = GenerateID(),
                     Name = dirInfo.Name,
@@ -580,15 +576,15 @@ namespace torvolin.common.core
                 };
                 if (baseDir!=null)
                 {
-                    dirx.Url = FileX.JoinPaths(baseDir.ID + "/" + baseDir.Name, path.Substring(baseDir.Path.Length).TrimStart(new char[] { '/' } ));
+                    dir.Url = FileX.JoinPaths(baseDir.ID + "/" + baseDir.Name, path.Substring(baseDir.Path.Length).TrimStart('/'));
                 }
                 else
                 {
-                    dirx.Url = dirx.ID + "/" + dirx.Name;
+                    dir.Url = dir.ID + "/" + dir.Name;
                 }
-                dirx.Thumbnail = "folder.png";
+                dir.Thumbnail = "folder.png";
 
-                return dirx;
+                return dir;
             }
 
             var item = new SharingFile
@@ -603,7 +599,7 @@ namespace torvolin.common.core
             item.Mime = FileX.GetMimeFromPath(path);
             if (baseDir != null)
             {
-                item.Url = FileX.JoinPaths(baseDir.ID + "/" + baseDir.Name, path.Substring(baseDir.Path.Length).TrimStart(new char[] { '/' }));
+                item.Url = FileX.JoinPaths(baseDir.ID + "/" + baseDir.Name, path.Substring(baseDir.Path.Length).TrimStart('/'));
             }
             else
             {
