@@ -12,10 +12,10 @@ namespace torvolin.common.api
     {
         public class ErrorCode
         {
-            [Newtonsoft.Json.JsonProperty("code")]
+            [JsonProperty("code")]
             public int Code { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("desc")]
+            [JsonProperty("desc")]
             public string Desc { get; set; }
         }
 
@@ -37,34 +37,34 @@ namespace torvolin.common.api
 
         public class MachineInfo
         {
-            [Newtonsoft.Json.JsonProperty("Uuid")]
+            [JsonProperty("Uuid")]
             public string Uuid { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Timestamp")]
+            [JsonProperty("Timestamp")]
             public string Timestamp { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Machine-Id")]
+            [JsonProperty("Machine-Id")]
             public string MachineId { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Version")]
+            [JsonProperty("Version")]
             public string Version { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Device-Type")]
+            [JsonProperty("Device-Type")]
             public string DeviceType { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Os-Version")]
+            [JsonProperty("Os-Version")]
             public string OsVersion { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Device-Model")]
+            [JsonProperty("Device-Model")]
             public string DeviceModel { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Region")]
+            [JsonProperty("Region")]
             public string Region { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Language")]
+            [JsonProperty("Language")]
             public string Language { get; set; }
 
-            [Newtonsoft.Json.JsonProperty("Package")]
+            [JsonProperty("Package")]
             public string Package { get; set; }
         }
 
@@ -102,7 +102,7 @@ namespace torvolin.common.api
 
             if (!string.IsNullOrEmpty(body))
             {
-                byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(body);
+                byte[] bodyBytes = Encoding.UTF8.GetBytes(body);
                 request.ContentLength = bodyBytes.Length;
                 using (var requestStream = request.GetRequestStream())
                 {

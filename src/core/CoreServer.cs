@@ -505,28 +505,28 @@ namespace torvolin.common.core
 
     public class SharingFile
     {
-        [Newtonsoft.Json.JsonProperty("id")]
+        [JsonProperty("id")]
         public int ID { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("name")]
+        [JsonProperty("name")]
         public string Name { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("path")]
+        [JsonProperty("path")]
         public string Path { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("url")]
+        [JsonProperty("url")]
         public string Url { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("mime")]
+        [JsonProperty("mime")]
         public string Mime { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("size")]
+        [JsonProperty("size")]
         public string Size { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("length")]
+        [JsonProperty("length")]
         public long Length { get; set; }
 
-        [Newtonsoft.Json.JsonProperty("thumbnail")]
+        [JsonProperty("thumbnail")]
         public string Thumbnail { get; set; }
 
         public SharingFile()
