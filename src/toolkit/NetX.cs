@@ -39,12 +39,12 @@ class NetX
     static bool IPBiggerThan(string a, string b)
     {
         if(!a.Contains(".") || !b.Contains(".")) return false;
-        var aa = a.Split('.');
-        var ab = b.Split('.');
-        for (var i = 0; i < aa.Length && i < ab.Length; i++)
+        var aOctets = a.Split('.');
+        var bOctets = b.Split('.');
+        for (var i = 0; i < aOctets.Length && i < bOctets.Length; i++)
         {
-            var ia = int.Parse(aa[i]);
-            var ib = int.Parse(ab[i]);
+            var ia = int.Parse(aOctets[i]);
+            var ib = int.Parse(bOctets[i]);
             if(ia == ib) continue;
             if(ia > ib) return true;
             return false;

@@ -5,7 +5,7 @@ namespace torvolin.common.toolkit
 {
 public class ObservableField<T>
 {
-    public delegate void ControlObserver<in R, in Z>(R control, Z intialValue) where R : Control;
+    public delegate void ControlObserver<in R, in Z>(R control, Z value) where R : Control;
 
     public delegate void Observer<in R>(R value);
 
@@ -24,7 +24,7 @@ public class ObservableField<T>
     public void PostValue(T value)
     {
         Value = value;
-        new List<Observer<T>>(_observers).ForEach((v) => { v(value); });
+        new List<Observer<T>>(_observers).ForEach((observer) => { observer(value); });
     }
 
     /// <summary>
