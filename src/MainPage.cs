@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using torvolin.common.core;
 using torvolin.common.lang;
@@ -13,7 +14,7 @@ namespace torvolin
         internal readonly CheckBox upload = new CheckBox { Text = MyStrings.Upload, AutoSize = true };
         internal readonly CheckBox clipboard = new CheckBox { Text = MyStrings.Clipboard, AutoSize = true };
         internal readonly CheckBox ipv6 = new CheckBox { Text = MyStrings.IPv6, AutoSize = true };
-        internal readonly NumericUpDown port = new NumericUpDown { Minimum = 1, Maximum = 65535, Width = 70 };
+        internal readonly NumericUpDown port = new NumericUpDown { Minimum = 1, Maximum = IPEndPoint.MaxPort, Width = 70 };
         readonly Label storage = new Label { AutoSize = true, Padding = new Padding(0, 6, 0, 0) };
         internal readonly TextBox clipboardText = new TextBox { Dock = DockStyle.Fill, Multiline = true, Height = 50 };
         internal readonly Button send = new Button { Text = MyStrings.Send, Dock = DockStyle.Right };

@@ -9,9 +9,8 @@ class TextTemplate
     /// </summary>
     public static string Execute(string text, object data)
     {
-        var t = data.GetType();
         string result = "";
-        foreach (var property in t.GetProperties())
+        foreach (var property in data.GetType().GetProperties())
         {
             result += property.Name;
         }
